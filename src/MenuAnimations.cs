@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine.UI;
-using UnityEngine.Networking;
 using UnityEngine.Purchasing;
 using UnityEngine;
 using UnityEngine.Analytics;
@@ -269,6 +268,7 @@ public class MenuAnimations : MonoBehaviour
         if (aswitch.name == "MusicSwitch")
         {
             SaveGame.Save("music", musicSwitch.isOn);
+            GlobalFunctions.Instance.UpdateMusic();
         }
 
         if (aswitch.name == "SoundSwitch")
