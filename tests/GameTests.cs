@@ -141,6 +141,7 @@ public class GameTests : SceneTest
         Assert.Equal(1, Count("Vibrates 1000 ms"));
         Scenes.Run(1.1f);
         Assert.Equal("2", Game.finalScoreText.text);
+        Assert.Contains("LEADERBOARD_ID_ENDLESS: score 2 reported", log.ToString());
     }
 
     [Fact]
