@@ -23,7 +23,7 @@ public class SoundManager : MonoBehaviour
 	{
 		// test
 		if (Input.GetKeyDown(KeyCode.Space)) {
-			MusicSource.Play();
+			PlaySound();
 		}
 	}
 

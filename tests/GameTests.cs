@@ -246,7 +246,7 @@ public class GameTests : SceneTest
     }
 
     [Fact]
-    public void SoundAndVibrationFollowTheSwitchesAndSpacePlaysTheSource()
+    public void SoundAndVibrationFollowTheSwitchesEvenOnSpace()
     {
         Play(Menu.classicButton);
         Scenes.PlayRound(1);
@@ -267,6 +267,6 @@ public class GameTests : SceneTest
 
         Input.PressKey(KeyCode.Space);
         Engine.Step(Scenes.Frame);
-        Assert.Equal(2, Count("Plays Explosion"));
+        Assert.Equal(1, Count("Plays Explosion"));
     }
 }
