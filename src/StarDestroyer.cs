@@ -7,7 +7,7 @@ public class StarDestroyer : MonoBehaviour
 	{
 		if (other.gameObject.tag.Equals ("ShootingStar") || other.gameObject.tag.Equals ("Meteor")) {
 			GameObject mainScript = GameObject.Find ("MainScript");
-			ParticleController particle = (ParticleController)mainScript.GetComponent (typeof(ParticleController));
+			ParticleController particle = mainScript.GetComponent<ParticleController> ();
 			Destroy (other.gameObject);
 
 			if (gameObject.tag.Equals ("Meteor")) {

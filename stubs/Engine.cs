@@ -97,8 +97,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
-        public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
-
         public T AddComponent<T>() where T : Component, new()
         {
             var component = new T { gameObject = this };
@@ -138,8 +136,6 @@ namespace UnityEngine
         internal override GameObject Owner => gameObject;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
 
         internal override void Kill()
         {
