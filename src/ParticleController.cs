@@ -605,22 +605,16 @@ public class ParticleController : MonoBehaviour
             AnalyticsEvent.GameOver("Classic",parameters);
         }
 
-        var instance = GlobalFunctions.Instance;
-
-        instance.ShowInterstitial();
+        GlobalFunctions.Instance.ShowInterstitial();
     }
 
     public void loadGame()
     {
-        var instance = GlobalFunctions.Instance;
-
-        instance.loadGame();
+        GlobalFunctions.Instance.loadGame();
     }
 
     public void loadMenu()
     {
-        var instance = GlobalFunctions.Instance;
-        
-        instance.loadMenu();
+        GlobalFunctions.Instance.loadMenu();
     }
 }
